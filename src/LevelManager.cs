@@ -374,8 +374,9 @@ public class LevelManager : MonoBehaviour
 			fullGameUnlocked = true;
 		}
 
-		if (fullGameUnlocked && currentLevel > numberOfFreeLevels){
+		if (!fullGameUnlocked && currentLevel > numberOfFreeLevels){
 			currentLevel = numberOfFreeLevels;
+			PlayerPrefs.SetInt("CurrentLevel", currentLevel);
 		}
 
 		levelGroupsUnlocked = PlayerPrefsX.GetBoolArray("LevelGroupsUnlocked");
