@@ -30,7 +30,7 @@ public class LevelList : MonoBehaviour
 
 				if (i == levelCounter) {
 					Destroy (uiButton);
-					uiButton = (GameObject)Instantiate (levelButtonCompletePrefab, new Vector3 (0, 0, 0), Quaternion.identity);
+					uiButton = (GameObject)Instantiate (levelButtonPrefab, new Vector3 (0, 0, 0), Quaternion.identity);
 				}
 
 				if (i > levelCounter) {
