@@ -209,9 +209,9 @@ public class LevelSelectScene
 		lm.premiumAccessObj.SetActive(false);
 
 		// The LevelSelect graph: its forced moves step one group as the arrow buttons do.
-		levelSelectFSM.On("ForceGroupLeftButton", () => lm.NextLevelGroup(true));
-		levelSelectFSM.On("ForceGroupRightButton", () => lm.NextLevelGroup(false));
+		levelSelectFSM.On("ForceGroupLeftButton", fsm => lm.NextLevelGroup(true));
+		levelSelectFSM.On("ForceGroupRightButton", fsm => lm.NextLevelGroup(false));
 		// The SoundManager graph toggles ducking.
-		soundObject.GetComponent<PlayMakerFSM>().On("SOUND_ToggleDuckMusic", () => sound.manager.duckMusic = !sound.manager.duckMusic);
+		soundObject.GetComponent<PlayMakerFSM>().On("SOUND_ToggleDuckMusic", fsm => sound.manager.duckMusic = !sound.manager.duckMusic);
 	}
 }

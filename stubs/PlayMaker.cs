@@ -91,7 +91,7 @@ public class PlayMakerFSM : MonoBehaviour
 	class EventAction
 	{
 		public string eventName;
-		public Action action;
+		public Action<PlayMakerFSM> action;
 	}
 
 	HutongGames.PlayMaker.FsmVariables variables = new HutongGames.PlayMaker.FsmVariables();
@@ -101,14 +101,14 @@ public class PlayMakerFSM : MonoBehaviour
 
 	public HutongGames.PlayMaker.FsmVariables FsmVariables { get { return variables; } }
 
-	/// <summary>Host call: the action runs whenever this FSM gets the event, as its graph would.</summary>
-	public void On(string eventName, Action action) { actions.Add(new EventAction { eventName = eventName, action = action }); }
+	/// <summary>Host call: the action runs on this FSM (or its copy) whenever it gets the event, as its graph would.</summary>
+	public void On(string eventName, Action<PlayMakerFSM> action) { actions.Add(new EventAction { eventName = eventName, action = action }); }
 
 	public void SendEvent(string eventName)
 	{
 		receivedEvents.Add(eventName);
 		foreach (var a in actions.Where(a => a.eventName == eventName).ToList())
-			a.action();
+			a.action(this);
 	}
 
 	public static void BroadcastEvent(string eventName)
