@@ -345,9 +345,8 @@ public class SnakeSegments : MonoBehaviour
 		GameObject aSourceObj = new GameObject ();
 		aSource = aSourceObj.AddComponent<AudioSource> ();
 		
-		// Range(0, 1) with integers never returns 1, so only the first clip plays. The temporary
-		// source is removed after 1.5 seconds.
-		aSource.PlayOneShot (destroyClips [UnityEngine.Random.Range (0, 1)], PlayMakerGlobals.Instance.Variables.GetFsmFloat ("SFXVolume").Value);
+		// Any of the destroy clips may play. The temporary source is removed after 1.5 seconds.
+		aSource.PlayOneShot (destroyClips [UnityEngine.Random.Range (0, destroyClips.Length)], PlayMakerGlobals.Instance.Variables.GetFsmFloat ("SFXVolume").Value);
 		
 		Destroy (aSourceObj, 1.5f);
 	}
