@@ -1,5 +1,5 @@
 // Stand-in for VoxelBusters' billing, a store not rebuilt here: it answers unpaid. Answers come in the next frame;
-// only a test's own MarkPaid call makes a product paid.
+// only a test's own MarkPaid call makes the player pay for a product, which a buy or a restore then delivers.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -73,6 +73,7 @@ namespace VoxelBusters.NativePlugins
 
 		BillingProduct[] storeProducts = new BillingProduct[0];
 		readonly HashSet<string> paid = new HashSet<string>();
+		readonly HashSet<string> purchased = new HashSet<string>();
 
 		internal static void ClearEvents()
 		{
@@ -96,7 +97,7 @@ namespace VoxelBusters.NativePlugins
 
 		public BillingProduct GetStoreProduct(string productIdentifier) { return storeProducts.FirstOrDefault(p => p.ProductIdentifier == productIdentifier); }
 
-		public bool IsProductPurchased(string productIdentifier) { return paid.Contains(productIdentifier); }
+		public bool IsProductPurchased(string productIdentifier) { return purchased.Contains(productIdentifier); }
 
 		public void BuyProduct(BillingProduct product)
 		{
@@ -104,6 +105,8 @@ namespace VoxelBusters.NativePlugins
 			transaction.TransactionState = paid.Contains(product.ProductIdentifier) ? eBillingTransactionState.PURCHASED : eBillingTransactionState.FAILED;
 			Host.Defer(() =>
 			{
+				if (transaction.TransactionState == eBillingTransactionState.PURCHASED)
+					purchased.Add(transaction.ProductIdentifier);
 				if (DidFinishProductPurchaseEvent != null)
 					DidFinishProductPurchaseEvent(transaction);
 			});
@@ -114,6 +117,7 @@ namespace VoxelBusters.NativePlugins
 			var restored = paid.Select(Transaction).ToArray();
 			Host.Defer(() =>
 			{
+				purchased.UnionWith(restored.Select(t => t.ProductIdentifier));
 				if (DidFinishRestoringPurchasesEvent != null)
 					DidFinishRestoringPurchasesEvent(restored, null);
 			});

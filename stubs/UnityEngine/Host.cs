@@ -25,6 +25,11 @@ namespace UnityEngine
 		/// <summary>Empties the scene and starts time again; PlayerPrefs are kept, as on a device.</summary>
 		public static void Reset()
 		{
+			foreach (var g in objects)
+			{
+				g.destroyed = true;
+				g.components.ForEach(c => c.destroyed = true);
+			}
 			objects.Clear();
 			routines.Clear();
 			doomed.Clear();
