@@ -276,7 +276,7 @@ namespace UnityEngine
 			{
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!f.IsNotSerialized && (f.IsPublic || t.Assembly == typeof(Host).Assembly))
+					if (f.IsPublic || t.Assembly == typeof(Host).Assembly)
 						f.SetValue(to, CopyValue(f.GetValue(from), map));
 				}
 			}
