@@ -965,19 +965,15 @@ public class LevelManager : MonoBehaviour
 
 						// Tapping the current level just closes the menu, except on the final
 						// level, where it loads again.
-						if (currentLevel != numberOfLevels){
-							buttonLoadLevel.DoesNotNeedToLoad = true;
-						}
+						buttonLoadLevel.DoesNotNeedToLoad = currentLevel != numberOfLevels;
 					}
 					else {
 						buttonLoadLevel.DoesNotNeedToLoad = false;
-						buttonLoadLevel.LevelToLoadNum = theLevelNum;
-						// Applies only to the rebuild right after ForcedLevelSelect. The flag is
-						// cleared at the end of this method.
-						if (forcedLevelSelect){
-							buttonLoadLevel.SetLevelInsteadOfLoad = true;
-						}
 					}
+					buttonLoadLevel.LevelToLoadNum = theLevelNum;
+					// Set only on the rebuild right after ForcedLevelSelect, whose flag is
+					// cleared at the end of this method; every other rebuild turns it off.
+					buttonLoadLevel.SetLevelInsteadOfLoad = forcedLevelSelect;
 
 					lockedObj.SetActive(false);
 					levelGroupButtons[count - 1].interactable = true;

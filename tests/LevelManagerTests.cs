@@ -149,6 +149,7 @@ public class LevelManagerTests : SceneTest
 		Application.LoadLevel(7);
 		lm.SetLevelCurrent();
 		lm.NewTag.SetActive(true);
+		lm.AchievementsButton.GetComponent<Button>().interactable = false;
 
 		lm.OpenedLevelSelect();
 
@@ -167,6 +168,29 @@ public class LevelManagerTests : SceneTest
 		Slot(3).GetComponent<LoadLevel>().LoadTheLevel();
 		Assert.Equal(3, scene.gameManagerFSM.FsmVariables.GetFsmInt("NewLevelToLoad").Value);
 		Assert.True(Slot(1).GetComponent<LoadLevel>().DoesNotNeedToLoad);
+
+		lm.OpenedLevelSelect();
+		Slot(4).GetComponent<LoadLevel>().LoadTheLevel();
+		Host.Run(0.3f);
+		Assert.Equal(4, Application.loadedLevel);
+		Assert.Equal(3, scene.gameManagerFSM.FsmVariables.GetFsmInt("NewLevelToLoad").Value);
+	}
+
+	[Fact]
+	public void TheFinalLevelsHighlightedButtonLoadsItAgain()
+	{
+		Start();
+		PlayerPrefsX.SetBool("FullGame", true);
+		PlayerPrefsX.SetBoolArray("LevelGroupsUnlocked", new[] { true, true, true, true, true });
+		PlayerPrefs.SetInt("CurrentLevel", 25);
+		Host.Reset();
+		Start();
+		lm.OpenedLevelSelect();
+		Assert.Equal("Incomplete*", State(5));
+
+		Slot(5).GetComponent<LoadLevel>().LoadTheLevel();
+		Host.Run(0.3f);
+		Assert.Equal(25, Application.loadedLevel);
 	}
 
 	[Fact]

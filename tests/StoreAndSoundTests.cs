@@ -11,14 +11,20 @@ public class StoreAndSoundTests : SceneTest
 	[Fact]
 	public void ProductsAreAskedForAtStartAndAgainOnlyUntilLoaded()
 	{
+		int answers = 0;
+		Billing.DidFinishRequestForBillingProductsEvent += (products, error) => answers++;
 		scene = LevelSelectScene.Build();
 		Host.Frame();
 		Assert.False(scene.purchasing.m_productsRequestedSuccessfully);
 		scene.purchasing.BuyItem("iap_tot_all_puzzles");
 		Assert.Equal("TRANSACTION_FAILED_CONNECTION", Info);
 		Host.Frame();
+		Assert.Equal(2, answers);
 		Assert.True(scene.purchasing.m_productsRequestedSuccessfully);
 		Assert.Equal("$2.99", scene.purchasing.fullGameLocalisedPrice);
+		scene.purchasing.TryRequestProducts();
+		Host.Frame();
+		Assert.Equal(2, answers);
 	}
 
 	[Fact]
