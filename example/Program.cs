@@ -1,4 +1,5 @@
-// The start: plays Unity's part for the level select of a first start and prints what it shows.
+// The start: plays Unity's part for the level select of a first start and prints what it shows, then taps level 2,
+// plays a move on its board and undoes it.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -16,7 +17,58 @@ static class Program
 		scene.levelSelectFSM.SendEvent("ForceGroupRightButton");
 		Host.Frame();
 		Console.WriteLine(Describe(scene.levelManager));
+
+		scene.levelSelectFSM.SendEvent("ForceGroupLeftButton");
+		scene.levelManager.levelGroupContainer.transform.FindChild("L2").GetComponent<LoadLevel>().LoadTheLevel();
+		Host.Run(0.3f);
+		Console.WriteLine("Loaded level " + Application.loadedLevel);
+		PlayLevel(new LevelScene());
 	}
+
+	// The level's scene as Unity loads it, then one move as its graphs make it, then U.
+	static void PlayLevel(LevelScene board)
+	{
+		var yellow = board.Place(board.undo.MoverYellowObj, 0, 0);
+		board.Place(board.undo.MoverYellowObj, 2, 0);
+		board.Place(board.undo.MoverBlueObj, 4, 2);
+		board.Place(board.undo.CountdownLinkObj, 2, 2).GetComponentInChildren<PlayMakerFSM>().FsmVariables.GetFsmInt("Count").Value = 3;
+		var snake = board.PlaceSnake(board.snakeGreen, 0, -2, 2);
+		Host.Frame();
+		board.undo.LevelTransitionIn();
+		board.undo.MoveEnd();
+		Console.WriteLine(Describe(board, "before the move"));
+
+		yellow.transform.position = new Vector3(0, 4, 0);
+		snake.DetachSnakeSegments();
+		snake.transform.position = new Vector3(4, -2, 0);
+		snake.UpdatePositionOfSnakeSegments(snake.transform.position);
+		snake.AttachSnakeSegments();
+		Host.Frame();
+		board.undo.MoveEnd();
+		Console.WriteLine(Describe(board, "after the move"));
+
+		Host.Press(KeyCode.U);
+		Host.Run(0.5f);
+		Console.WriteLine(Describe(board, "after U"));
+	}
+
+	public static string Describe(LevelScene board, string when)
+	{
+		var lines = new System.Collections.Generic.List<string> { "Board " + when + " (undos left: " + board.undo.undoText.text + ")" };
+		foreach (var piece in board.Pieces())
+		{
+			var line = "  " + piece.name + " at " + Place(piece.transform.position);
+			var snake = piece.GetComponent<SnakeSegments>();
+			if (snake != null)
+				line += ", body " + string.Join(" ", snake.snakeSegments.Select(s => Place(s.transform.position)));
+			if (piece.name.StartsWith("Count"))
+				line += ", count " + piece.GetComponentInChildren<PlayMakerFSM>().FsmVariables.GetFsmInt("Count").Value;
+			lines.Add(line);
+		}
+		return string.Join(Environment.NewLine, lines);
+	}
+
+	static string Place(Vector3 p) { return "(" + p.x + ", " + p.y + ")"; }
 
 	public static string Describe(LevelManager lm)
 	{

@@ -1,19 +1,20 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class SnakeTests
 {
-	Board board;
+	LevelScene board;
 
 	public SnakeTests()
 	{
 		Host.Reset();
-		board = new Board();
+		board = new LevelScene();
 	}
 
-	static float[] Xs(SnakeSegments snake) { return Board.Positions(snake).Select(p => p.x).ToArray(); }
+	static float[] Xs(SnakeSegments snake) { return LevelScene.Positions(snake).Select(p => p.x).ToArray(); }
 
 	SnakeSegments Snake(string name) { return board.Pieces().Single(p => p.name.StartsWith(name)).GetComponent<SnakeSegments>(); }
 
@@ -36,6 +37,7 @@ public class SnakeTests
 		Assert.Equal(new Vector3(-2, 0, 0), snake.GetComponent<PlayMakerFSM>().FsmVariables.GetFsmVector3("PreviousPos").Value);
 		var trail = snake.GetComponent<SplineTrailRenderer>();
 		Assert.Equal(15, trail.spline.knots.Count);
+		Assert.Equal(-8.075f, trail.spline.knots[2].position.x, 3);
 		Assert.Equal(6.5f, trail.maxLength);
 	}
 
@@ -129,9 +131,13 @@ public class SnakeTests
 		Assert.Empty(board.cameraFSM.receivedEvents);
 
 		var solid = new GameObject("Solid") { tag = "Solid" };
-		solid.AddComponent<Collider2D>();
+		var collider = solid.AddComponent<Collider2D>();
 		solid.transform.position = new Vector3(-6, 0.1f, 0);
+		// Physics sends OnTriggerStay2D in the same frame as Update: the two report once between them.
+		var stay = typeof(SegmentTriggerer).GetMethod("OnTriggerStay2D", BindingFlags.Instance | BindingFlags.NonPublic);
+		stay.Invoke(snake.snakeSegments[1].GetComponent<SegmentTriggerer>(), new object[] { collider });
 		Host.Frame();
+		Assert.Single(board.cameraFSM.receivedEvents);
 		Host.Frame();
 		Assert.Equal(new float[] { -6, -4, -2, 0 }, Xs(snake));
 		Assert.Single(board.cameraFSM.receivedEvents);

@@ -4,12 +4,12 @@ using Xunit;
 
 public class UndoTests
 {
-	Board board;
+	LevelScene board;
 
 	public UndoTests()
 	{
 		Host.Reset();
-		board = new Board();
+		board = new LevelScene();
 	}
 
 	static PlayMakerFSM Fsm(GameObject g) { return g.GetComponentInChildren<PlayMakerFSM>(); }
@@ -36,7 +36,6 @@ public class UndoTests
 		Assert.False(board.undo.undoButton.interactable);
 
 		yellow.transform.position = new Vector3(0, 4, 0);
-		Fsm(yellow).FsmVariables.GetFsmVector3("MyPos").Value = new Vector3(0, 4, 0);
 		Fsm(link).FsmVariables.GetFsmInt("Count").Value = 2;
 		Object.Destroy(bat);
 		snake.UpdatePositionOfSnakeSegments(new Vector3(2, -2, 0));
@@ -46,7 +45,9 @@ public class UndoTests
 		Assert.Equal("1", board.undo.undoText.text);
 
 		board.undo.UndoPressed();
-		Host.Run(0.2f);
+		Host.Run(0.05f);
+		Assert.Equal(0, Fsm(board.Pieces()[0]).FsmVariables.GetFsmFloat("MergedAmount").Value);
+		Host.Run(0.15f);
 
 		var pieces = board.Pieces();
 		Assert.Equal(new[] { "MoverYellow(Clone)0", "MoverBlue(Clone)1", "MoverBat(Clone)2", "CountdownLink(Clone)3", "MoverSnakeGreen(Clone)4" }, pieces.Select(p => p.name));
@@ -55,7 +56,7 @@ public class UndoTests
 		Assert.Equal(new[] { "MoverYellow", "MoverBlue", "MoverBat", "Link", "MoverSnake" }, pieces.Select(p => p.tag));
 		Assert.Equal(3, Fsm(pieces[3]).FsmVariables.GetFsmInt("Count").Value);
 		Assert.Equal(link.transform.rotation, pieces[3].transform.rotation);
-		Assert.Equal(new[] { new Vector3(-4, -2, 0), new Vector3(-2, -2, 0), new Vector3(0, -2, 0) }, Board.Positions(pieces[4].GetComponent<SnakeSegments>()));
+		Assert.Equal(new[] { new Vector3(-4, -2, 0), new Vector3(-2, -2, 0), new Vector3(0, -2, 0) }, LevelScene.Positions(pieces[4].GetComponent<SnakeSegments>()));
 		Assert.Equal(1, board.undo.CurrentMove);
 		Assert.False(board.undo.undoButton.interactable);
 	}
@@ -66,13 +67,11 @@ public class UndoTests
 		var u = board.undo;
 		var prefabs = new[] { u.MoverRedObj, u.MoverPurpleObj, u.MoverBreakerObj, u.MoverBreakerRedDownObj, u.MoverChocolateLeftObj, u.LinkBrokenObj, u.SnakeBlueObj, u.SectionSnakeGreen, u.MoverVampireObj, u.MoverGhostObj };
 		var placed = prefabs.Select((p, i) => board.Place(p, 3 * i, 0)).ToArray();
-		Fsm(placed[3]).FsmVariables.GetFsmBool("MoverShakeReverse").Value = true;
-		Fsm(placed[3]).FsmVariables.GetFsmBool("MoverShakeUpDown").Value = true;
 		Fsm(placed[2]).FsmVariables.GetFsmBool("EyeStunned").Value = true;
 		Fsm(placed[9]).FsmVariables.GetFsmBool("GhostHaunting").Value = true;
 		placed[6].GetComponent<SnakeSegments>().PopulateSnakeSegments(new[] { new Vector3(14, 0, 0), new Vector3(16, 0, 0), new Vector3(18, 0, 0) });
 		placed[7].GetComponent<SnakeSegments>().PopulateSnakeSegments(new[] { new Vector3(17, 2, 0), new Vector3(19, 2, 0), new Vector3(21, 2, 0) });
-		var section = Board.Positions(placed[7].GetComponent<SnakeSegments>());
+		var section = LevelScene.Positions(placed[7].GetComponent<SnakeSegments>());
 		Start();
 		u.MoveEnd();
 		u.UndoPressed();
@@ -83,7 +82,7 @@ public class UndoTests
 			pieces.Select(p => p.name.Substring(0, p.name.IndexOf('('))));
 		Assert.True(Fsm(pieces[2]).FsmVariables.GetFsmBool("EyeStunned").Value);
 		Assert.True(Fsm(pieces[9]).FsmVariables.GetFsmBool("GhostHaunting").Value);
-		Assert.All(section.Zip(Board.Positions(pieces[7].GetComponent<SnakeSegments>())), p => Assert.True(Vector3.Distance(p.First, p.Second) < 1e-4));
+		Assert.All(section.Zip(LevelScene.Positions(pieces[7].GetComponent<SnakeSegments>())), p => Assert.True(Vector3.Distance(p.First, p.Second) < 1e-4));
 	}
 
 	[Fact]
@@ -111,8 +110,12 @@ public class UndoTests
 		Host.Frame();
 		Assert.Same(yellow, board.Pieces().Single());
 
-		for (int i = 0; i < 7; i++)
+		for (int i = 1; i <= 7; i++)
+		{
+			yellow.transform.position = new Vector3(0, i, 0);
+			Host.Frame();
 			board.undo.MoveEnd();
+		}
 		Assert.Equal(6, board.undo.CurrentMove);
 		Assert.Equal(7, board.undo.TotalMoves);
 		for (int i = 0; i < 6; i++)
@@ -121,7 +124,7 @@ public class UndoTests
 			Host.Frame();
 		}
 		Assert.Equal(1, board.undo.CurrentMove);
-		Assert.Single(board.Pieces());
+		Assert.Equal(new Vector3(0, 2, 0), board.Pieces().Single().transform.position);
 	}
 
 	[Fact]
@@ -130,7 +133,8 @@ public class UndoTests
 		var yellow = board.Place(board.undo.MoverYellowObj, 0, 0);
 		Start();
 		board.undo.MoveEnd();
-		Fsm(yellow).FsmVariables.GetFsmVector3("MyPos").Value = new Vector3(0, 6, 0);
+		yellow.transform.position = new Vector3(0, 6, 0);
+		Host.Frame();
 		board.undo.ReplaceLastMoveEnd();
 		Assert.Equal(2, board.undo.CurrentMove);
 		board.undo.MoveEnd();
@@ -151,5 +155,6 @@ public class UndoTests
 		Host.Press(KeyCode.U);
 		Host.Frame();
 		Assert.Equal(new[] { "Undo1MoveButton" }, board.undoFSM.receivedEvents);
+		Assert.Equal(1, board.undo.CurrentMove);
 	}
 }

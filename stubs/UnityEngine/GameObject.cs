@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine.GameObject: components, activation with its messages, and Find.
+// Stand-in for UnityEngine.GameObject: components (a script's serialized defaults), activation with its messages, and Find.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -68,9 +69,26 @@ namespace UnityEngine
 			}
 			var component = (Component)Activator.CreateInstance(type, true);
 			component.gameObject = this;
+			if (component is MonoBehaviour)
+				SerializedDefaults(component);
 			components.Add(component);
 			Host.Wake(component, false);
 			return component;
+		}
+
+		// Unity's serializer never leaves a script's public string, array or List field null: "" and empty instead.
+		static void SerializedDefaults(Component script)
+		{
+			foreach (var f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => !f.IsInitOnly && f.GetValue(script) == null))
+			{
+				var type = f.FieldType;
+				if (type == typeof(string))
+					f.SetValue(script, "");
+				else if (type.IsArray)
+					f.SetValue(script, Array.CreateInstance(type.GetElementType(), 0));
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+					f.SetValue(script, Activator.CreateInstance(type));
+			}
 		}
 
 		public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }

@@ -1,10 +1,11 @@
+// Plays the part of a level's scene: the board's "Level" container, the undo manager and the prefabs it and the
+// snakes spawn, with the joins that the level's graphs make.
 using System.Linq;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>A level scene's board: the "Level" container, the undo manager and the prefabs it and the snakes spawn.</summary>
-public class Board
+public class LevelScene
 {
 	public GameObject level = new GameObject("Level");
 	public UndoManager undo;
@@ -12,7 +13,13 @@ public class Board
 	public GameObject snakeGreen, sectionGreen, segment;
 	public AudioClip[] destroyClips = { new AudioClip("Squash1", 1), new AudioClip("Squash2", 1), new AudioClip("Squash3", 1) };
 
-	public Board()
+	/// <summary>A piece's graph keeps its FSM's MyPos at the piece's place.</summary>
+	public class PieceGraph : MonoBehaviour
+	{
+		void Update() { GetComponent<PlayMakerFSM>().FsmVariables.GetFsmVector3("MyPos").Value = transform.position; }
+	}
+
+	public LevelScene()
 	{
 		var camera = new GameObject("Main Camera");
 		cameraFSM = camera.AddComponent<PlayMakerFSM>();
@@ -20,6 +27,7 @@ public class Board
 		var manager = new GameObject("UndoManager");
 		undoFSM = manager.AddComponent<PlayMakerFSM>();
 		undo = manager.AddComponent<UndoManager>();
+		undoFSM.On("Undo1MoveButton", fsm => undo.UndoPressed());
 		undo.undoText = LevelSelectScene.Make("Text", LevelSelectScene.Make("UndoCounter", manager.transform).transform).AddComponent<Text>();
 		undo.undoButton = manager.AddComponent<Button>();
 		undo.MoverYellowObj = Mover("MoverYellow", 9);
@@ -27,14 +35,14 @@ public class Board
 		undo.MoverBlueObj = Mover("MoverBlue", 9);
 		undo.MoverPurpleObj = Mover("MoverPurple", 9);
 		undo.MoverBreakerObj = Mover("Breaker", 14);
-		undo.MoverBreakerRedUpObj = Mover("BreakerRedUp", 14);
-		undo.MoverBreakerRedDownObj = Mover("BreakerRedDown", 14);
-		undo.MoverBreakerRedLeftObj = Mover("BreakerRedLeft", 14);
-		undo.MoverBreakerRedRightObj = Mover("BreakerRedRight", 14);
-		undo.MoverChocolateUpObj = Mover("MoverChocolateUp", 9);
-		undo.MoverChocolateDownObj = Mover("MoverChocolateDown", 9);
-		undo.MoverChocolateLeftObj = Mover("MoverChocolateLeft", 9);
-		undo.MoverChocolateRightObj = Mover("MoverChocolateRight", 9);
+		undo.MoverBreakerRedUpObj = Directed(Mover("BreakerRedUp", 14), false, true);
+		undo.MoverBreakerRedDownObj = Directed(Mover("BreakerRedDown", 14), true, true);
+		undo.MoverBreakerRedLeftObj = Directed(Mover("BreakerRedLeft", 14), false, false);
+		undo.MoverBreakerRedRightObj = Directed(Mover("BreakerRedRight", 14), true, false);
+		undo.MoverChocolateUpObj = Directed(Mover("MoverChocolateUp", 9), false, true);
+		undo.MoverChocolateDownObj = Directed(Mover("MoverChocolateDown", 9), true, true);
+		undo.MoverChocolateLeftObj = Directed(Mover("MoverChocolateLeft", 9), false, false);
+		undo.MoverChocolateRightObj = Directed(Mover("MoverChocolateRight", 9), true, false);
 		undo.CountdownLinkObj = Link("CountdownLink");
 		undo.LinkBrokenObj = Link("CountdownLinkBroken");
 		undo.MoverVampireObj = Mover("MoverVampire", 9);
@@ -63,13 +71,25 @@ public class Board
 		var prefab = Host.Prefab(name);
 		prefab.layer = layer;
 		prefab.AddComponent<PlayMakerFSM>().On("MoverDestroy", fsm => Object.Destroy(fsm.gameObject));
+		prefab.AddComponent<PieceGraph>();
+		return prefab;
+	}
+
+	// The direction flags that a red breaker's or a chocolate's graph holds.
+	static GameObject Directed(GameObject prefab, bool reverse, bool upDown)
+	{
+		var variables = prefab.GetComponent<PlayMakerFSM>().FsmVariables;
+		variables.GetFsmBool("MoverShakeReverse").Value = reverse;
+		variables.GetFsmBool("MoverShakeUpDown").Value = upDown;
 		return prefab;
 	}
 
 	static GameObject Link(string name)
 	{
 		var prefab = Host.Prefab(name);
-		LevelSelectScene.Make("Counter", prefab.transform).AddComponent<PlayMakerFSM>();
+		var counter = LevelSelectScene.Make("Counter", prefab.transform);
+		counter.AddComponent<PlayMakerFSM>();
+		counter.AddComponent<PieceGraph>();
 		return prefab;
 	}
 
@@ -79,7 +99,6 @@ public class Board
 		var parts = prefab.AddComponent<SnakeSegments>();
 		prefab.AddComponent<SplineTrailRenderer>();
 		parts.onlyASection = section;
-		parts.snakeSegments = new System.Collections.Generic.List<GameObject>();
 		parts.snakeSegmentObj = segment;
 		parts.destroyClips = destroyClips;
 		parts.pfxSectionDestroyGreen = parts.pfxSectionDestroyBlue = Host.Prefab("Squashed");
@@ -87,13 +106,12 @@ public class Board
 		return prefab;
 	}
 
-	/// <summary>A piece as the level scene holds it: under "Level", its FSM knowing its place.</summary>
+	/// <summary>A piece as the level scene holds it: under "Level", at its place.</summary>
 	public GameObject Place(GameObject prefab, float x, float y)
 	{
 		var piece = (GameObject)Object.Instantiate(prefab, new Vector3(x, y, 0), Quaternion.identity);
 		piece.name = prefab.name;
 		piece.transform.SetParent(level.transform);
-		piece.GetComponentInChildren<PlayMakerFSM>().FsmVariables.GetFsmVector3("MyPos").Value = new Vector3(x, y, 0);
 		return piece;
 	}
 
