@@ -44,10 +44,15 @@ public class ReloadLevel : MonoBehaviour
        
         // Cleared before loading because the reload replaces this scene's objects.
         loading = false;
+        // Kept through the load, which would end this coroutine with its scene, until SkipIntro is sent;
+        // the new scene's copy takes the R key meanwhile.
+        DontDestroyOnLoad(gameObject);
+        enabled = false;
         Application.LoadLevel(level);
         // Waits for the new scene so Camera.main refers to its camera, not the old one.
         yield return new WaitForSeconds(0.2f);
         //THE SNAKE LEVEL is started with a 'Castle' entrance, when reloading this stage we should skip that intro
         Camera.main.GetComponent<PlayMakerFSM>().SendEvent("SkipIntro");
+        Destroy(gameObject);
     }
 }

@@ -271,10 +271,10 @@ public class SnakeSegments : MonoBehaviour
 			snakeSegments [0].transform.position = firstSegment.transform.position;
 			Destroy (firstSegment);
 			CreateSnakeTrail ();
-		} else if (int.Parse (segmentName.Substring (segmentName.Length - 1)) < snakeSegments.Count - 2) {
+		} else if (int.Parse (segmentName.Substring ("Segment".Length)) < snakeSegments.Count - 2) {
 			//SO here we have to do something a bit fancy...
 			
-			int finalMaxSegmentInNewSnake = snakeSegments.Count - 1 - int.Parse (segmentName.Substring (segmentName.Length - 1));
+			int finalMaxSegmentInNewSnake = snakeSegments.Count - 1 - int.Parse (segmentName.Substring ("Segment".Length));
 			
 			//now let's split at this segment name
 			

@@ -40,6 +40,8 @@ class SoundManager : MonoBehaviour
 	
 	private float MaxSFXVolume;
 	
+	private bool sfxMuted;
+	
 	private HutongGames.PlayMaker.FsmFloat SFXVolume;
 
 	private bool setup;
@@ -67,8 +69,8 @@ class SoundManager : MonoBehaviour
 		
 		MusicVolume = HutongGames.PlayMaker.FsmVariables.GlobalVariables.GetFsmFloat ("MusicVolume").Value;
 		MaxSFXVolume = HutongGames.PlayMaker.FsmVariables.GlobalVariables.GetFsmFloat ("SFXVolume").Value;
-		// The found global is kept so mute can set SFX volume to zero and restore the value read
-		// at start.
+		// The found global is kept so mute can set SFX volume to zero and restore the value it had
+		// before the mute.
 		SFXVolume = HutongGames.PlayMaker.FsmVariables.GlobalVariables.FindFsmFloat ("SFXVolume");
 
 		MainMusicSource.clip = mainMusicTrack;
@@ -104,10 +106,17 @@ class SoundManager : MonoBehaviour
 		}
 		
 		if (muteSFX) {
+			if (!sfxMuted) {
+				MaxSFXVolume = SFXVolume.Value;
+			}
+			sfxMuted = true;
 			SFXVolume.Value = 0;
 			mainMixer.SetFloat ("sfxVol", -80f);
 		} else {
-			SFXVolume.Value = MaxSFXVolume;
+			if (sfxMuted) {
+				SFXVolume.Value = MaxSFXVolume;
+			}
+			sfxMuted = false;
 			mainMixer.SetFloat ("sfxVol", 0f);
 		}
 		

@@ -113,8 +113,11 @@ public class InterfaceTests : SceneTest
 		Assert.Equal(1, loads);
 		Assert.Equal(5, Application.loadedLevel);
 		Assert.DoesNotContain("SkipIntro", scene.cameraFSM.receivedEvents);
+		Host.Press(KeyCode.R);
 		Host.Run(0.25f);
 		Assert.Equal(new[] { "SkipIntro" }, scene.cameraFSM.receivedEvents);
+		Assert.Single(scene.hud.GetComponent<Animator>().triggers);
+		Assert.True(reload == null);
 	}
 
 	class LevelLoadCounter : MonoBehaviour

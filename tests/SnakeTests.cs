@@ -93,16 +93,19 @@ public class SnakeTests
 		Assert.Equal(new[] { "EndSegment", "Segment2", "Segment1", "StartSegment" }, snake.snakeSegments.Select(s => s.name));
 	}
 
-	[Fact]
-	public void HittingAMiddleSegmentSplitsTheSnakeIntoAHeadAndATailSection()
+	[Theory]
+	[InlineData(4, 2)]
+	[InlineData(12, 10)]
+	public void HittingAMiddleSegmentSplitsTheSnakeIntoAHeadAndATailSection(int markers, int hit)
 	{
-		var snake = StartedSnake();
-		snake.SegmentDestroyed("Segment2");
+		var snake = board.PlaceSnake(board.snakeGreen, 0, 0, markers);
+		Host.Frame();
+		snake.SegmentDestroyed("Segment" + hit);
 		Host.Frame();
 
 		Assert.True(snake == null);
-		Assert.Equal(new float[] { -4, -2, 0 }, Xs(Snake("MoverSnakeGreen")));
-		Assert.Equal(new float[] { -8, -6, -5 }, Xs(Snake("SectionSnakeGreen")));
+		Assert.Equal(Enumerable.Range(-hit, hit + 1).Select(i => 2f * i), Xs(Snake("MoverSnakeGreen")));
+		Assert.Equal(Enumerable.Range(-markers, markers - hit).Select(i => 2f * i).Append(-2f * hit - 1), Xs(Snake("SectionSnakeGreen")));
 	}
 
 	[Fact]

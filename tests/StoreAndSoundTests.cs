@@ -124,6 +124,9 @@ public class StoreAndSoundTests : SceneTest
 		sound.mixer.GetFloat("musicVol", out vol);
 		Assert.Equal(0, vol);
 
+		FsmVariables.GlobalVariables.GetFsmFloat("SFXVolume").Value = 0.5f;
+		Host.Frame();
+		Assert.Equal(0.5f, FsmVariables.GlobalVariables.GetFsmFloat("SFXVolume").Value);
 		sound.manager.muteSFX = sound.manager.muteMusic = true;
 		Host.Frame();
 		sound.mixer.GetFloat("musicVol", out vol);
@@ -133,7 +136,7 @@ public class StoreAndSoundTests : SceneTest
 		Host.Frame();
 		sound.mixer.GetFloat("sfxVol", out vol);
 		Assert.Equal(0, vol);
-		Assert.Equal(1, FsmVariables.GlobalVariables.GetFsmFloat("SFXVolume").Value);
+		Assert.Equal(0.5f, FsmVariables.GlobalVariables.GetFsmFloat("SFXVolume").Value);
 	}
 
 	[Fact]
