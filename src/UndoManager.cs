@@ -181,7 +181,7 @@ public class UndoManager : MonoBehaviour
         // skipped without any error.
         for (int m = 0; m < MovesList[MovesList.Count - 2].Length; m++)
         {
-            LevelObject lobj = (LevelObject)MovesList[MovesList.Count - 2].GetValue(m);
+            LevelObject lobj = MovesList[MovesList.Count - 2][m];
             switch (lobj.objectType)
             {
                 case LevelObjectType.MoverYellow:
