@@ -299,8 +299,8 @@ public class UndoManager : MonoBehaviour
         g.transform.position = lobj.position;
         g.transform.SetParent(levelContainer.transform);
         g.tag = SnakeTag;
-        SnakeSegments fsm = g.GetComponent<SnakeSegments>();
-        fsm.PopulateSnakeSegments(lobj.snakeSegmentPositions);
+        SnakeSegments snake = g.GetComponent<SnakeSegments>();
+        snake.PopulateSnakeSegments(lobj.snakeSegmentPositions);
         g.name += objectCount;
         objectCount++;
     }
@@ -319,8 +319,8 @@ public class UndoManager : MonoBehaviour
         g.transform.position = lobj.position;
         g.transform.SetParent(levelContainer.transform);
         g.tag = SnakeTag;
-        SnakeSegments fsm = g.GetComponent<SnakeSegments>();
-        fsm.PopulateSnakeSegments(lobj.snakeSegmentPositions);
+        SnakeSegments snake = g.GetComponent<SnakeSegments>();
+        snake.PopulateSnakeSegments(lobj.snakeSegmentPositions);
         g.name += objectCount;
         objectCount++;
     }
@@ -688,20 +688,20 @@ public class UndoManager : MonoBehaviour
             lobj.objectType = LevelObjectType.SectionSnakeBlue;
         }
 
-        SnakeSegments fsm = obj.GetComponent<SnakeSegments>();
+        SnakeSegments snake = obj.GetComponent<SnakeSegments>();
 
-        int size = fsm.snakeSegments.Count - 1;
+        int size = snake.snakeSegments.Count - 1;
         // The stored position lies one unit past the last segment, along the direction from the
         // second-to-last segment. For example, segments at (2,0,0) and (3,0,0) give (4,0,0). This
         // needs at least two segments.
-        lobj.position = fsm.snakeSegments[size].transform.position + (fsm.snakeSegments[size].transform.position - fsm.snakeSegments[size - 1].transform.position).normalized * 1;
+        lobj.position = snake.snakeSegments[size].transform.position + (snake.snakeSegments[size].transform.position - snake.snakeSegments[size - 1].transform.position).normalized * 1;
 
         // Every segment's world position is kept in order and passed back through
         // PopulateSnakeSegments on undo.
-        Vector3[] posArray = new Vector3[fsm.snakeSegments.Count];
-        for (int i = 0; i < fsm.snakeSegments.Count; i++)
+        Vector3[] posArray = new Vector3[snake.snakeSegments.Count];
+        for (int i = 0; i < snake.snakeSegments.Count; i++)
         {
-            posArray[i] = fsm.snakeSegments[i].transform.position;
+            posArray[i] = snake.snakeSegments[i].transform.position;
         }
 
         lobj.snakeSegmentPositions = posArray;
@@ -723,12 +723,12 @@ public class UndoManager : MonoBehaviour
         PlayMakerFSM fsm = obj.GetComponent<PlayMakerFSM>();
         lobj.position = fsm.FsmVariables.GetFsmVector3("MyPos").Value;
 
-        SnakeSegments snekSegment = obj.GetComponent<SnakeSegments>();
-        Vector3[] posArray = new Vector3[snekSegment.snakeSegments.Count];
+        SnakeSegments snake = obj.GetComponent<SnakeSegments>();
+        Vector3[] posArray = new Vector3[snake.snakeSegments.Count];
 
-        for (int i = 0; i < snekSegment.snakeSegments.Count; i++)
+        for (int i = 0; i < snake.snakeSegments.Count; i++)
         {
-            posArray[i] = snekSegment.snakeSegments[i].transform.position;
+            posArray[i] = snake.snakeSegments[i].transform.position;
         }
         lobj.snakeSegmentPositions = posArray;
         return lobj;
