@@ -246,10 +246,10 @@ public class SnakeSegments : MonoBehaviour
 				return;
 			}
 
-			int count2 = snakeSegments.Count - 1;
-			snakeSegments[count2].transform.position = currentEndSegment.transform.position;
+			int lastIndex = snakeSegments.Count - 1;
+			snakeSegments[lastIndex].transform.position = currentEndSegment.transform.position;
 
-			snakeSegments[count2].transform.position = snakeSegments[count2].transform.position + (snakeSegments[count2].transform.position - snakeSegments[count2 - 1].transform.position).normalized * -1;
+			snakeSegments[lastIndex].transform.position = snakeSegments[lastIndex].transform.position + (snakeSegments[lastIndex].transform.position - snakeSegments[lastIndex - 1].transform.position).normalized * -1;
 			
 			// Segments are detached while the parent moves to the new head so their world
 			// positions stay put, then reattached.
@@ -261,7 +261,7 @@ public class SnakeSegments : MonoBehaviour
 			RenameSegmentsProperly ();
 			CreateSnakeTrail ();
 		} else if (segmentName == "Segment" + (snakeSegments.Count - 2).ToString ()) {
-			GameObject firstSegment = snakeSegments [snakeSegments.Count - 1 - (snakeSegments.Count - 2)];
+			GameObject firstSegment = snakeSegments [1];
 			
 			SpawnSquashedPFX (firstSegment.transform.position,
 			                  snakeSegments [2].transform.position, 
