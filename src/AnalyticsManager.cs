@@ -18,26 +18,23 @@ public class AnalyticsManager : MonoBehaviour
 	
 	public void EventUndoMove(int levelNumber) 
 	{
-		string PartOne = "undoMove";
 		Dictionary<string, object> newDict = new Dictionary<string, object> ();
 		newDict.Add ("levelNumber", "Level" + levelNumber.ToString());
-		Analytics.CustomEvent (PartOne, newDict);
+		Analytics.CustomEvent ("undoMove", newDict);
 	}
 
 	public void EventLevelPassed(int levelNumber) 
 	{
-		string PartOne = "levelPassed";
 		Dictionary<string, object> newDict = new Dictionary<string, object> ();
 		newDict.Add ("levelNumber", "Level" + levelNumber.ToString());
-		Analytics.CustomEvent (PartOne, newDict);
+		Analytics.CustomEvent ("levelPassed", newDict);
 	}
 
 	public void EventLevelReset(int levelNumber) 
 	{
-		string PartOne = "levelReset";
 		Dictionary<string, object> newDict = new Dictionary<string, object> ();
 		newDict.Add ("levelNumber", "Level" + levelNumber.ToString());
-		Analytics.CustomEvent (PartOne, newDict);
+		Analytics.CustomEvent ("levelReset", newDict);
 	}
 
 }
